@@ -131,7 +131,7 @@ public class Mapper : MonoBehaviour {
         if (code == null)
             return;
         Synthesizer.singleton.realPlayer.CallCmdTarget(Navigator.single.transform.position, Navigator.single.transform.rotation);
-        Synthesizer.singleton.realPlayer.CallCmdDo(code.text, channel, 0, 0f);
+        Synthesizer.singleton.realPlayer.CallCmdDo(code.text, channel + 1, 0, 0f);
     }
 
     public void OnControlChange(int channel, int control, float value) {

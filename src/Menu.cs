@@ -19,6 +19,11 @@ public partial class Menu : MonoBehaviour {
     public VisionServer visionServer;
     public VisionSlider visionSlider;
     public VisionScript visionScript;
+    public GameObject visionButton;
+    public GameObject userPrograms;
+    public GameObject slidersA, slidersB, slidersC;
+    public GameObject[] pages;
+    public GameObject toolbar;
 
     public void Action(string action) {
         if (action == null)

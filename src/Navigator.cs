@@ -27,6 +27,7 @@ public partial class Navigator :MonoBehaviour {
     public Transform push;
     public NetworkIdentity targetPlayer;
     public LineRenderer tracer;
+    public List<Vector3> tracerPositions;
 
     Script script;
 
@@ -641,6 +642,7 @@ public partial class Navigator :MonoBehaviour {
         UserData.RegisterProxyType<Guide.Proxy, Guide>(r => new Guide.Proxy(r), InteropAccessMode.Default);
         script.Globals["guide"] = (System.Func<float, int>)Guide;
 
+        UserData.RegisterProxyType<StarDust.Proxy, StarDust>(r => new StarDust.Proxy(r), InteropAccessMode.Default);
         script.Globals["dust"] = (System.Func<StarDust>)SpawnDust;
 
         UserData.RegisterProxyType<StarText.Proxy, StarText>(r => new StarText.Proxy(r), InteropAccessMode.Default);

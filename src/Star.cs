@@ -35,6 +35,9 @@ public partial class Star : NetworkBehaviour {
 	public Color emitColor;
 	public int outForm;
 	public Rigidbody body;
+	public Vector3 face;
+	public Vector3 outScale;
+	public List<Vector3> positions;
 	
 	public Star() {
 		face = Vector3.negativeInfinity;
@@ -235,6 +238,7 @@ public partial class Star : NetworkBehaviour {
 
 public partial class StarForm : Star {
 	public int currentForm;
+	public GameObject formObject;
 
 	public StarForm() {
 	}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class VisionApplication : MonoBehaviour {
+	public class Proxy {
+	}
+}

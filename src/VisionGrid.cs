@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class VisionGrid : MonoBehaviour {
+	public class Proxy {
+	}
+}

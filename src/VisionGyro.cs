@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class VisionGyro : MonoBehaviour {
+	public class Proxy {
+	}
+}

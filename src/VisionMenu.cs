@@ -1,0 +1,4 @@
+public class VisionMenu {
+	public class Proxy {
+	}
+}
