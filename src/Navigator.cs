@@ -169,7 +169,9 @@ public partial class Navigator :MonoBehaviour {
     }
 
     int Push() {
-        push = transform;
+        if (push == null) push = new GameObject("Push").transform;
+        push.position = transform.position;
+        push.rotation = transform.rotation;
         trace("push "+ transform);
         return 1;
     }

@@ -89,7 +89,7 @@ namespace UnityEngine {
 		public string[] GetAllAssetNames() => assets.Select(a => a.path).Distinct().ToArray();
 		// By its path, its file name or its name, ignoring case.
 		public T LoadAsset<T>(string name) where T : Object => assets.Where(a => a.asset is T).Select(a => a.asset).Cast<T>().FirstOrDefault(a =>
-			string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase) || assets.Any(p => p.asset == a && (p.path == name.ToLowerInvariant() || Path.GetFileName(p.path) == name.ToLowerInvariant())));
+			string.Equals(a.name, name, StringComparison.OrdinalIgnoreCase) || assets.Any(p => p.asset == a && (p.path == name?.ToLowerInvariant() || Path.GetFileName(p.path) == name?.ToLowerInvariant())));
 		public T[] LoadAllAssets<T>() where T : Object => assets.Select(a => a.asset).OfType<T>().ToArray();
 	}
 
