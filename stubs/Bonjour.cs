@@ -7,7 +7,8 @@ using System.Linq;
 public static class Bonjour {
 	// Where services are published; a setting, so a test points it at its own folder.
 	public static string folder = Path.Combine(Path.GetTempPath(), "bonjour");
-	static string lookup, published;
+	static string lookup;
+	static List<string> published = new List<string>();
 	static HashSet<int> resolved = new HashSet<int>();
 
 	static Bonjour() { AppDomain.CurrentDomain.ProcessExit += (s, e) => StopPublishingService(); }
@@ -42,16 +43,15 @@ public static class Bonjour {
 	}
 
 	public static void StartPublishingService(string name, string type, int port) {
-		StopPublishingService();
 		string dir = Path.Combine(folder, Safe(type));
 		Directory.CreateDirectory(dir);
-		published = Path.Combine(dir, Safe(name));
-		File.WriteAllText(published, port.ToString());
+		published.Add(Path.Combine(dir, Safe(name)));
+		File.WriteAllText(published[published.Count - 1], port.ToString());
 	}
 
+	// Stops every service that this process publishes.
 	public static void StopPublishingService() {
-		if (published != null)
-			File.Delete(published);
-		published = null;
+		published.ForEach(File.Delete);
+		published.Clear();
 	}
 }
