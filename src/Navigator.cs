@@ -363,7 +363,7 @@ public partial class Navigator :MonoBehaviour {
         trace("image "+ image);
         StarImage i = Instantiate(starImage, transform.position, transform.rotation);
         i.Networkvoice = Synthesizer.singleton.tracks[doTrack - 1].voice;
-        i.SetImage(image);
+        i.Networkresource = image;
         NetworkServer.Spawn(i.gameObject);
         return i;
     }
