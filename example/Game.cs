@@ -80,7 +80,7 @@ public static class Game {
 		var prefabForm = StarPrefab<StarForm>("StarForm");
 		prefabForm.currentForm = -1;
 		var player = StarPrefab<StarPlayer>("StarPlayer");
-		player.voice = TrackVoice(Classification.player);
+		player.permanent = true;
 		var guide = GameObject.Prefab("Guide").AddComponent<Guide>();
 		guide.force = 1;
 		var product = Labelled(GameObject.Prefab("VisionProduct"), "").AddComponent<VisionProduct>();
