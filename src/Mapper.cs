@@ -268,8 +268,9 @@ public class Mapper : MonoBehaviour {
 
     void Update() {
         for (int i = 0; i < OSCHandler.Instance.packets.Count; i--,i++) { // pops a stream of OSCPackets
-            receivedOSC(OSCHandler.Instance.packets[i]); // take and delete OSCPacket item from the packet list
-            OSCHandler.Instance.packets.Remove(OSCHandler.Instance.packets[i]);
+            UnityOSC.OSCPacket packet = OSCHandler.Instance.packets[i]; // take and delete OSCPacket item from the packet list
+            OSCHandler.Instance.packets.Remove(packet);
+            receivedOSC(packet);
         }
     }
 
