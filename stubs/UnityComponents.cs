@@ -23,7 +23,6 @@ namespace UnityEngine {
 		public float startWidth, endWidth;
 		public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
 		public void SetPositions(Vector3[] positions) => Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
-		public Vector3 GetPosition(int i) => points[i];
 	}
 
 	public class Light : Behaviour {

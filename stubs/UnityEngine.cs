@@ -55,7 +55,6 @@ namespace UnityEngine {
 		// A prefab: kept out of the scene, so it gets no Awake, Start or Update, and no search finds it.
 		public static GameObject Prefab(string name) => new GameObject(name) { prefab = true };
 		internal bool inScene => !transform.root.gameObject.prefab;
-		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		public void SetActive(bool value) {
 			active = value;
@@ -100,10 +99,8 @@ namespace UnityEngine {
 			get => parent == null ? localRotation : parent.rotation * localRotation;
 			set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 up => rotation * Vector3.up;
-		public Vector3 right => rotation * Vector3.right;
 		public void Translate(Vector3 translation) => position += rotation * translation;
 		public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
 		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
@@ -116,8 +113,6 @@ namespace UnityEngine {
 			p?.children.Add(this);
 			if (worldPositionStays) { position = pos; rotation = rot; }
 		}
-		public int childCount => children.Count;
-		public Transform GetChild(int i) => children[i];
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 		internal IEnumerable<Transform> Tree() => new[] { this }.Concat(children.SelectMany(c => c.Tree()));
 	}

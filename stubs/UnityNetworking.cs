@@ -90,7 +90,6 @@ namespace UnityEngine.Networking {
 		BinaryWriter writer;
 		public NetworkWriter() { writer = new BinaryWriter(stream); }
 		public void Write(int value) => writer.Write(value);
-		public void Write(uint value) => writer.Write(value);
 		public void Write(float value) => writer.Write(value);
 		public void Write(bool value) => writer.Write(value);
 		public void Write(string value) => writer.Write(value ?? "");
@@ -103,7 +102,6 @@ namespace UnityEngine.Networking {
 		BinaryReader reader;
 		public NetworkReader(byte[] buffer) { reader = new BinaryReader(new MemoryStream(buffer)); }
 		public int ReadInt32() => reader.ReadInt32();
-		public uint ReadUInt32() => reader.ReadUInt32();
 		public float ReadSingle() => reader.ReadSingle();
 		public bool ReadBoolean() => reader.ReadBoolean();
 		public string ReadString() => reader.ReadString();
