@@ -27,6 +27,8 @@ public static class Game {
 		g.AddComponent<NetworkIdentity>();
 		T star = g.AddComponent<T>();
 		star.body = g.AddComponent<Rigidbody>();
+		LimitPhysics limit = g.AddComponent<LimitPhysics>();
+		(limit.maxVelocity, limit.maxAngularVelocity) = (10, 5);
 		return star;
 	}
 
@@ -70,7 +72,7 @@ public static class Game {
 		var prefabText = StarPrefab<StarText>("StarText");
 		prefabText.text = prefabText.gameObject.AddComponent<Text>();
 		var prefabImage = StarPrefab<StarImage>("StarImage");
-		prefabImage.image = prefabImage.gameObject.AddComponent<Image>();
+		prefabImage.image = Child(prefabImage.gameObject, "Image").AddComponent<Image>();
 		var prefabLight = StarPrefab<StarLight>("StarLight");
 		prefabLight.realLight = prefabLight.gameObject.AddComponent<Light>();
 		var prefabDust = StarPrefab<StarDust>("StarDust");

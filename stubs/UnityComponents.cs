@@ -15,7 +15,10 @@ namespace UnityEngine {
 	public class Rigidbody : Component {
 		public Vector3 velocity, angularVelocity;
 		public float maxAngularVelocity = 7;
-		public void AddRelativeTorque(Vector3 torque) => angularVelocity += transform.rotation * torque * Time.fixedDeltaTime;
+		public void AddRelativeTorque(Vector3 torque) {
+			angularVelocity += transform.rotation * torque * Time.fixedDeltaTime;
+			if (angularVelocity.magnitude > maxAngularVelocity) angularVelocity = angularVelocity.normalized * maxAngularVelocity;
+		}
 	}
 
 	public class LineRenderer : Renderer {

@@ -87,14 +87,12 @@ public class StoreTests : World {
 	}
 
 	[Fact]
-	public void LimitPhysicsHoldsSpeed() {
-		GameObject g = GameObject.Prefab("Body");
-		g.AddComponent<Rigidbody>();
-		LimitPhysics l = g.AddComponent<LimitPhysics>();
-		(l.maxVelocity, l.maxAngularVelocity) = (5, 2);
-		Rigidbody b = Object.Instantiate(l).GetComponent<Rigidbody>();
-		Assert.Equal(2, b.maxAngularVelocity);
-		foreach (var (v, w) in new[] { (new Vector3(3, 4, 0), new Vector3(3, 4, 0)), (new Vector3(0, -3, 0), new Vector3(0, -3, 0)), (new Vector3(12, 0, -16), new Vector3(3, 0, -4)) }) {
+	public void LimitPhysicsHoldsStarSpeed() {
+		Host();
+		Run("form{torque=1000}", 5);
+		Rigidbody b = Stars<StarForm>()[0].body;
+		Assert.Equal(5, b.angularVelocity.magnitude, 3);
+		foreach (var (v, w) in new[] { (new Vector3(6, 8, 0), new Vector3(6, 8, 0)), (new Vector3(12, 0, -16), new Vector3(6, 0, -8)) }) {
 			b.velocity = v;
 			Game.Frames(1);
 			Near(w, b.velocity);

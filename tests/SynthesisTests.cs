@@ -102,7 +102,7 @@ public class SynthesisTests : World {
 	[Fact]
 	public void KindsShowTheirLook() {
 		Host();
-		Run("light{level=0.5} dust() line() text('hi') image('blank')");
+		Run("light{level=0.5} dust() line() text('hi') image('blank'):scaleImage(3)");
 		var l = Synth.starLight;
 		Assert.Equal(l.emitColor, l.realLight.color);
 		Assert.Equal(0.8f, l.realLight.intensity, 3);
@@ -112,6 +112,8 @@ public class SynthesisTests : World {
 		Assert.Equal(1.732f, Stars<StarLine>()[0].spline.startWidth, 3);
 		Assert.Equal("hi", Stars<StarText>()[0].text.text);
 		Assert.Same(SyncManager.single.Load<Sprite>("blank"), Stars<StarImage>()[0].image.sprite);
+		Game.Frames(5);
+		Near(Vector3.one * 3, Stars<StarImage>()[0].image.transform.localScale);
 	}
 
 	[Fact]
