@@ -49,6 +49,7 @@ public static class Game {
 		v.envelope1.decay = 0.3f;
 		v.envelope1.sustain = 0.8f;
 		v.envelope1.release = 1;
+		v.modulator1.width = 0.5f;
 		v.emit.hue = v.albedo.hue = track % 16 / 16f;
 		v.emit.saturation = v.emit.value = v.albedo.saturation = v.albedo.value = v.albedo.alpha = 1;
 		return v;
@@ -80,7 +81,6 @@ public static class Game {
 		var prefabLine = StarPrefab<StarLine>("StarLine");
 		prefabLine.spline = prefabLine.gameObject.AddComponent<LineRenderer>();
 		var prefabForm = StarPrefab<StarForm>("StarForm");
-		prefabForm.currentForm = -1;
 		var player = StarPrefab<StarPlayer>("StarPlayer");
 		player.permanent = true;
 		var guide = GameObject.Prefab("Guide").AddComponent<Guide>();

@@ -122,7 +122,7 @@ public partial class Star : NetworkBehaviour {
 		float sin = Mathf.Sin(lfoClock * 2 * Mathf.PI) * voice.modulator1.level;
 		float wav = Sq(lfoClock * 2 * Mathf.PI, voice.modulator1.width) * voice.modulator1.level;
 		lfo = (sin * (1 - voice.modulator1.shape)) + wav * voice.modulator1.shape;
-		float level = lfo * voice.modulator1.level;
+		float level = lfo;
 		
 		modHue = 0;
 		modValue = 0;
@@ -166,8 +166,8 @@ public partial class Star : NetworkBehaviour {
 	}
 
 	float Sq(float x, float pw) {
-		// This gives +1 for phase up to π in each cycle and -1 after it.
-		return (x % (2 * Mathf.PI)) > Mathf.PI ? -1 : 1;
+		// This gives +1 for the first pw of each cycle and -1 after it; pw 0.5 is a square wave.
+		return (x % (2 * Mathf.PI)) > 2 * Mathf.PI * pw ? -1 : 1;
 	}
 	
 	float Saw(float x) {
@@ -241,13 +241,17 @@ public partial class StarForm : Star {
 	public GameObject formObject;
 
 	public StarForm() {
+		currentForm = -1;
 	}
 
 	public void SetForm(int form) {
 		currentForm = form;
 		// The old form object is removed even when the new form has no prefab. currentForm still
 		// records the new index, so nothing is retried every frame.
-		if (formObject != null) Destroy(formObject);
+		if (formObject != null) {
+			foreach (var r in formObject.GetComponentsInChildren<Renderer>()) Destroy(r.material);
+			Destroy(formObject);
+		}
 		formObject = null;
 		var go = SyncManager.single.GetForm(form);
 		if (go == null) return;
@@ -349,6 +353,7 @@ public class StarImage : Star {
 		base.OnDeserialize(reader, initialState);
 		if (initialState) {
 			resource = reader.ReadString();
+			SetImage(resource);
 			return;
 		}
 		int num = (int)reader.ReadPackedUInt32();

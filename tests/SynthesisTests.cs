@@ -59,7 +59,7 @@ public class SynthesisTests : World {
 	[Fact]
 	public void ModulatorMixesShapesAndRoutesByParameter() {
 		Host();
-		var f = Forms("for p = 0, 8 do form{['Modulator1.Level']=0.5, ['Modulator1.Frequency']=12.5, ['Modulator1.Parameter']=p % 8, ['Modulator1.Shape']=p > 7 and 1 or 0} end");
+		var f = Forms("for p = 0, 8 do form{['Modulator1.Level']=0.5, ['Modulator1.Frequency']=12.5, ['Modulator1.Parameter']=p % 8, ['Modulator1.Shape']=p > 7 and 1 or 0} end form{['Modulator1.Level']=0.5, ['Modulator1.Frequency']=12.5, ['Modulator1.Shape']=1, ['Modulator1.Width']=0.9}");
 		for (int p = 0; p < 8; p++) {
 			var s = f[p];
 			var mod = new[] { s.modHue, s.modSaturation, s.modValue, s.modScale, s.modRotation, s.modSize, s.modTexture, s.modForm };
@@ -70,9 +70,9 @@ public class SynthesisTests : World {
 		Assert.Null(f[7].formObject);
 		Game.Frames(1);
 		Assert.InRange(f[0].lfo, -0.01f, 0.01f);
-		Assert.Equal(0.5f, f[8].lfo);
+		Assert.Equal((0.5f, 0.5f), (f[8].lfo, f[8].modHue));
 		Game.Frames(1);
-		Assert.Equal(-0.5f, f[8].lfo);
+		Assert.Equal((-0.5f, 0.5f), (f[8].lfo, f[9].lfo));
 	}
 
 	[Fact]
@@ -141,5 +141,8 @@ public class SynthesisTests : World {
 		Assert.Null(b.image.sprite);
 		Copy(a, b, true);
 		Assert.Equal((1, "x"), (b.voice.note, b.resource));
+		a.Networkresource = "blank";
+		Copy(a, b, true);
+		Assert.Same(blank, b.image.sprite);
 	}
 }
