@@ -110,7 +110,8 @@ public class Mapper : MonoBehaviour {
                     Navigator.single.Do(SyncManager.single.Load<TextAsset>(tracks[track].keys[note]).text);
                 }
             }
-        } catch {
+        } catch (Exception e) {
+            Debug.LogError("Mapper.OnNoteOn " + e);
         }
     }
 
@@ -137,6 +138,7 @@ public class Mapper : MonoBehaviour {
     public void OnControlChange(int channel, int control, float value) {
         int track = channel + 1;
         string control_name = tracks[track].controls[control];
+        if (control_name == null) return;
         string[] parts = control_name.Split('.');
         string parameter = string.Empty;
         float scale = 1f;

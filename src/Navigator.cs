@@ -218,6 +218,9 @@ public partial class Navigator :MonoBehaviour {
 
     int Look(GameObject at =null) {
         if (at == null) {
+            if (Synthesizer.singleton.selected == null) {
+                return 0;
+            }
             at = Synthesizer.singleton.selected.gameObject;
         }
         trace("> look "+ at);
@@ -227,6 +230,9 @@ public partial class Navigator :MonoBehaviour {
 
     int Freeze(GameObject o =null) {
         if (o == null) {
+            if (Synthesizer.singleton.selected == null) {
+                return 0;
+            }
             o = Synthesizer.singleton.selected.gameObject;
         }
         trace("> freeze "+ o);
@@ -417,7 +423,7 @@ public partial class Navigator :MonoBehaviour {
 
     int ClearGuides() {
         trace("clearGuides on track "+ doTrack);
-        Synthesizer.singleton.guides.Clear();
+        Synthesizer.singleton.guides.RemoveAll(g => g.track == doTrack);
         foreach(Guide g in FindObjectsOfType<Guide>()) {
             if (g.track == doTrack) {
                 Destroy(g.gameObject);

@@ -129,6 +129,10 @@ public class Synthesizer : MonoBehaviour {
 	{
 		if (XRSettings.enabled) {
 			GvrPermissionsRequester permissionsRequester = GvrPermissionsRequester.Instance;
+			if (permissionsRequester == null) {
+				Debug.LogError ("StarDeck.AskRecordAudio error");
+				return;
+			}
 			if (permissionsRequester.ShouldShowRational (permissionNames[0])) {
 				Debug.Log("StarDeck.listen shouldShowRational");
 			}

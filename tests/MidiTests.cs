@@ -48,7 +48,7 @@ public class MidiTests : World {
 		Assert.Equal((0.5f, 0.75f), (Track1.voice.scale.x, Track1.voice.scale.y));
 		var v = Track1.voice;
 		Run("cc 0 5 0.75");
-		Assert.Contains("Error: System.NullReferenceException", log.ToString());
+		Assert.DoesNotContain("NullReferenceException", log.ToString());
 		Assert.Equal(v, Track1.voice);
 	}
 
